@@ -1,0 +1,10 @@
+namespace Janus.Comms
+{
+    interface IServerRequestHandler
+    {
+        /// <summary>
+        /// Receives the response as a single string.
+        /// </summary>
+        void HandleResponse(string response);
+    }
+}
