@@ -31,4 +31,29 @@ namespace Janus.MessageHandler
 		///	</summary>
 		NONE
 	}
+
+	/// <summary>
+	/// One message for the handler's queue: the text to send, the tag handed back with its reply,
+	/// how long to wait for that reply, how often to send it again, and its priority (higher goes
+	/// first).
+	/// </summary>
+	internal class MessageItem
+	{
+		public string Message { get; private set; }
+		public string Tag { get; private set; }
+		public BlockTagsType BlockTag { get; private set; }
+		public int TimeoutMs { get; private set; }
+		public int Retries { get; private set; }
+		public int Priority { get; private set; }
+
+		public MessageItem(string message, string tag, BlockTagsType blockTag, int timeoutMs, int retries, int priority)
+		{
+			Message = message;
+			Tag = tag;
+			BlockTag = blockTag;
+			TimeoutMs = timeoutMs;
+			Retries = retries;
+			Priority = priority;
+		}
+	}
 }

@@ -10,7 +10,7 @@ using System.Text;
 
 namespace Janus.Crestron.Arcam.AVR10Series {
 	
-	internal class AVRCS : IDisposable {
+	public class AVRCS : IDisposable {
 
 		protected static readonly Janus.Debug.Debug DBG = new Janus.Debug.Debug(typeof(AVRCS).FullName);
 
@@ -686,8 +686,8 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		private void sendToQueue(string cmd, string tag, int priority)
 		{
-			DBG.dbin("sendToQueue", Encoding.ASCII.GetBytes(cmd));
-			DBG.d("sendToQueue " + Janus.Debug.Debug.hexify(Encoding.ASCII.GetBytes(cmd)));
+			DBG.dbin("sendToQueue", Encoding.GetEncoding(28591).GetBytes(cmd));
+			DBG.d("sendToQueue " + Janus.Debug.Debug.hexify(Encoding.GetEncoding(28591).GetBytes(cmd)));
 
 			this._msgHandlerNew.AddMessage(new MessageItem(cmd, tag, BlockTagsType.SINGLE, 3000, 2, priority));
 		}

@@ -10,10 +10,7 @@ using Crestron.SimplSharp;
 using Crestron.SimplSharp.CrestronSockets;
 
 using Crestron.RAD.Common;
-using Crestron.RAD.Common.Exceptions;
 
-
-using AVRCS;
 
 using Janus.Timer;
 
@@ -165,21 +162,21 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			{
 			// The receiver reports ON and OFF as separate joins, each raised with value 1. A value
 			// of 0 on either join is ignored so that a falling edge does not overwrite the state.
-			case AVRCS.DigitalJoin.UNIT_IS_ON:
+			case (ushort)AVRCS.DigitalJoin.UNIT_IS_ON:
 					if (value == 1)
 					{
 							DBG.i("AVRCS.DigitalJoin.UNIT_IS_ON ON");
 							DeConstructPower("ON");
 					}
 					break;
-			case AVRCS.DigitalJoin.UNIT_IS_OFF:
+			case (ushort)AVRCS.DigitalJoin.UNIT_IS_OFF:
 					if (value == 1)
 					{
 							DBG.i("Unit Power is set to off");
 							DeConstructPower("OFF");
 					}
 					break;
-			case AVRCS.DigitalJoin.MUTE_IS_ON:
+			case (ushort)AVRCS.DigitalJoin.ZONE1_MUTE_IS_ON:
 					if (value == 1)
 					{
 							_mute = true;
@@ -190,7 +187,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 							FireEvent(AvrStateObjects.Volume, _volumeIs);
 					}
 					break;
-			case AVRCS.DigitalJoin.MUTE_IS_OFF:
+			case (ushort)AVRCS.DigitalJoin.ZONE1_MUTE_IS_OFF:
 					if (value == 1)
 					{
 							_mute = false;
@@ -199,7 +196,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 							FireEvent(AvrStateObjects.Volume, _volumeIs);
 					}
 					break;
-			case AVRCS.DigitalJoin.ZONE_2_MUTE_ON:
+			case (ushort)AVRCS.DigitalJoin.ZONE2_MUTE_IS_ON:
 					try
 					{
 							if (value == 1)
@@ -213,7 +210,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 					}
 
 					break;
-			case AVRCS.DigitalJoin.ZONE_2_MUTE_OFF:
+			case (ushort)AVRCS.DigitalJoin.ZONE2_MUTE_IS_OFF:
 					try
 					{
 							if (value == 1)
@@ -227,7 +224,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 					}
 
 					break;
-			case AVRCS.DigitalJoin.CONNECTION_STATUS:
+			case (ushort)AVRCS.DigitalJoin.CONNECTED:
 					
 
 					if (value == 1)
@@ -261,13 +258,13 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		void analogFeedbackProc(ushort type, ushort value) {
 			switch (type) {
-			case AVRCS.AnalogJoin.MAIN_VOLUME: {
+			case (ushort)AVRCS.AnalogJoin.ZONE1_VOLUME: {
 				this._volume[0] = value;
 				Volume _volumeIs = new Volume() { MuteIsOn = _mute, VolumeIs = _volume[0] };
 				FireEvent(AvrStateObjects.Volume, _volumeIs);
 			}
 			break;
-			case AVRCS.AnalogJoin.ZONE_2_VOLUME: {
+			case (ushort)AVRCS.AnalogJoin.ZONE2_VOLUME: {
 				try {
 								_zone2.VolumePercent = value;
 						} catch {
@@ -275,7 +272,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 						}
 			}
 			break;
-			case AVRCS.AnalogJoin.BASS_LEVEL: {
+			case (ushort)AVRCS.AnalogJoin.BASS: {
 				try {
 					DBG.d("BassPercentIs " + value.ToString());
 					// The device reports bass on a 0..24 scale, which is mapped to 0..100 and
@@ -289,7 +286,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 						}
 			}
 			break;
-			case AVRCS.AnalogJoin.TREBLE_LEVEL: {
+			case (ushort)AVRCS.AnalogJoin.TREBLE: {
 				try {
 					DBG.d("TreblePercentIs " + value.ToString());
 					ushort trebleConv = (ushort) Math.Ceiling(Scale(value, 0.0f, 24.0f, 0.0f, 100.0f));
@@ -305,11 +302,11 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		void stringFeedbackProc(ushort type, SimplSharpString value) {
 			switch (type) {
-			case AVRCS.SerialJoin.ZONE_1_CURRENT_SOURCE:
+			case (ushort)AVRCS.SerialJoin.ZONE1_CURRENT_SOURCE:
 				//Z1I<Source><Term>
 				DeConstructInput("Z1I" + value.ToString());
 				break;
-			case AVRCS.SerialJoin.ZONE_2_CURRENT_SOURCE:
+			case (ushort)AVRCS.SerialJoin.ZONE2_CURRENT_SOURCE:
 				//Z2I<Source><Term>
 										try
 										{

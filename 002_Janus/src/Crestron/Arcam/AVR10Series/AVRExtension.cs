@@ -31,7 +31,7 @@ namespace Janus.Crestron.Arcam.AVR10Series
 
         private ClassDefinition _surroundclassDefinition;
 
-        protected static readonly Debug DBG = new Debug(typeof(AVRCS).FullName);
+        protected static readonly Janus.Debug.Debug DBG = new Janus.Debug.Debug(typeof(AVRCS).FullName);
         public AVRCS _instance;
         private bool _deviceState;
 
@@ -231,7 +231,7 @@ namespace Janus.Crestron.Arcam.AVR10Series
         {
             switch (type)
             {
-                case (UInt16)Ax.AVRDevice.AVRJoins.ConnThreadActive:
+                case (UInt16)AVRCS.DigitalJoin.CONNECTED:
                 {
                     if (value == 1)
                         Connected = true;
@@ -239,7 +239,7 @@ namespace Janus.Crestron.Arcam.AVR10Series
                         Connected = false;
                     break;
                 }
-                case (UInt16)Ax.AVRDevice.AVRJoins.StereoModeStat:
+                case (UInt16)AVRCS.DigitalJoin.ZONE1_IS_STEREO:
                     {
                         // A value of 0 is ignored. Only the opposite join's 1 switches the mode
                         // back.
@@ -255,7 +255,7 @@ namespace Janus.Crestron.Arcam.AVR10Series
                         }
                         break;
                     }
-                case (UInt16)Ax.AVRDevice.AVRJoins.MultiChanModeStat:
+                case (UInt16)AVRCS.DigitalJoin.ZONE1_IS_MULTI_CHAN:
                     {
                         if (value == 1)
                         {
@@ -275,7 +275,7 @@ namespace Janus.Crestron.Arcam.AVR10Series
             {
                 // Decode feedback for the inactive mode is dropped so the label follows only the
                 // table in use.
-                case (UInt16)Ax.AVRDevice.AVRJoins.DecModeStereoFB:
+                case (UInt16)AVRCS.AnalogJoin.DECODE_MODE_STEREO:
                 {
                     if (stereoMode)
                     {
@@ -284,7 +284,7 @@ namespace Janus.Crestron.Arcam.AVR10Series
                     }
                     break;
                 }
-                case (UInt16)Ax.AVRDevice.AVRJoins.DecModeMultiChanFB:
+                case (UInt16)AVRCS.AnalogJoin.DECODE_MODE_MULTI_CHANNEL:
                 {
                     if (!stereoMode)
                     {

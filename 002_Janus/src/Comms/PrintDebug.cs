@@ -1,9 +1,0 @@
-using System;
-
-namespace Janus.Comms
-{
-	/// <summary>
-	/// Callback for debug text output.
-	/// </summary>
-	internal delegate void PrintDebug(String str);
-}
