@@ -9,8 +9,8 @@ namespace Janus.Tests
     /// <summary>The message handler's rules, through AVRCS as the drivers use it.</summary>
     public class MessageHandlerTests
     {
-        [Fact]
-        public void CommandReachesTheReceiverAndItsStatusComesBackAsFeedback()
+        /// <summary>Runs a test with an AVRCS connected to a receiver stand-in on a port of its own.</summary>
+        private static void WithReceiver(Action<Receiver, RecordedAvrcs> test)
         {
             int port = Wait.FreePort();
             Receiver receiver = new Receiver();
@@ -20,16 +20,25 @@ namespace Janus.Tests
                 using (RecordedAvrcs avr = new RecordedAvrcs())
                 {
                     avr.Avrcs.CreateTCPConnection("127.0.0.1", (ushort)port);
-                    avr.Avrcs.fnPower(1, "ZONE 1 ON");
-                    Wait.For(() => receiver.Zones[1].Power, what: "zone 1 on");
-                    Wait.For(() => avr.Has("D 4=1") && avr.Has("D 2=1"), what: "power feedback");
-                    Assert.Contains("S 2=CONNECTED", avr.Feedback);
+                    test(receiver, avr);
                 }
             }
             finally
             {
                 receiver.Stop();
             }
+        }
+
+        [Fact]
+        public void CommandReachesTheReceiverAndItsStatusComesBackAsFeedback()
+        {
+            WithReceiver((receiver, avr) =>
+            {
+                avr.Avrcs.fnPower(1, "ZONE 1 ON");
+                Wait.For(() => receiver.Zones[1].Power, what: "zone 1 on");
+                Wait.For(() => avr.Has("D 4=1") && avr.Has("D 2=1"), what: "power feedback");
+                Assert.Contains("S 2=CONNECTED", avr.Feedback);
+            });
         }
 
         [Fact]
@@ -78,29 +87,18 @@ namespace Janus.Tests
         [Fact]
         public void AnErrorAnswerEndsTheMessageWithoutFeedback()
         {
-            int port = Wait.FreePort();
-            Receiver receiver = new Receiver();
-            receiver.Start(port);
-            try
+            WithReceiver((receiver, avr) =>
             {
-                using (RecordedAvrcs avr = new RecordedAvrcs())
-                {
-                    avr.Avrcs.CreateTCPConnection("127.0.0.1", (ushort)port);
-                    Wait.For(() => avr.Has("A 1=30"), what: "the first volume poll");
-                    // Volume 100 is out of the receiver's range: it answers 0x85 with no data.
-                    avr.Avrcs.queueCommand(1, "\r", "\u0064", "BAD VOLUME");
-                    Stopwatch watch = Stopwatch.StartNew();
-                    avr.Avrcs.fnPower(1, "ZONE 1 ON");
-                    Wait.For(() => avr.Has("D 4=1"), what: "power feedback");
-                    Assert.True(watch.ElapsedMilliseconds < 2500, "the next message waited for a timeout");
-                    Assert.Equal(30, receiver.Zones[1].Volume);
-                    Assert.DoesNotContain("S 2=DISCONNECTED", avr.Feedback);
-                }
-            }
-            finally
-            {
-                receiver.Stop();
-            }
+                Wait.For(() => avr.Has("A 1=30"), what: "the first volume poll");
+                // Volume 100 is out of the receiver's range: it answers 0x85 with no data.
+                avr.Avrcs.queueCommand(1, "\r", "\u0064", "BAD VOLUME");
+                Stopwatch watch = Stopwatch.StartNew();
+                avr.Avrcs.fnPower(1, "ZONE 1 ON");
+                Wait.For(() => avr.Has("D 4=1"), what: "power feedback");
+                Assert.True(watch.ElapsedMilliseconds < 2500, "the next message waited for a timeout");
+                Assert.Equal(30, receiver.Zones[1].Volume);
+                Assert.DoesNotContain("S 2=DISCONNECTED", avr.Feedback);
+            });
         }
 
         [Fact]
