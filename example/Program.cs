@@ -25,7 +25,7 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            if (line.Trim().Length > 0 && !Run(protocol, extension, line.Trim()))
+            if (line.Trim().Length > 0 && !Run(receiver, protocol, extension, line.Trim()))
             {
                 Console.WriteLine("no such command: " + line);
             }
@@ -43,7 +43,7 @@ public static class Program
             + " connected=" + extension.Connected);
     }
 
-    private static bool Run(AAVReceiverProtocol p, AVRExtension extension, string line)
+    private static bool Run(AvReceiver receiver, AAVReceiverProtocol p, AVRExtension extension, string line)
     {
         CommonCommandGroupType zone2 = CommonCommandGroupType.Zone2;
         string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -57,6 +57,15 @@ public static class Program
 
         switch (command)
         {
+            case "connect":
+                receiver.Connect();
+                return true;
+            case "disconnect":
+                receiver.Disconnect();
+                return true;
+            case "reconnect":
+                receiver.Reconnect();
+                return true;
             case "support":
                 p.SetUserAttribute("Support", argument);
                 return true;
