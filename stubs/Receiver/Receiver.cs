@@ -102,6 +102,10 @@ namespace ReceiverStandIn
             catch (ObjectDisposedException)
             {
             }
+            catch (InvalidOperationException)
+            {
+                // Stop came between two accepts.
+            }
         }
 
         private void Serve(TcpClient client)
