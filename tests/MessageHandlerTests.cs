@@ -85,6 +85,18 @@ namespace Janus.Tests
         }
 
         [Fact]
+        public void VirtualHeightIsReportedAsItsOwnMode()
+        {
+            using (ScriptedPeer peer = new ScriptedPeer())
+            using (RecordedAvrcs avr = new RecordedAvrcs())
+            {
+                avr.Avrcs.CreateTCPConnection("127.0.0.1", (ushort)peer.Port);
+                peer.Write(Frames.Reply(1, 0x10, 0, 0x0D).Concat(Frames.Reply(1, 0x11, 0, 0x0D)).ToArray());
+                Wait.For(() => avr.Has("A 11=10") && avr.Has("A 12=10"), what: "Dolby virtual height in both tables");
+            }
+        }
+
+        [Fact]
         public void AnErrorAnswerEndsTheMessageWithoutFeedback()
         {
             WithReceiver((receiver, avr) =>

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Crestron.RAD.Common.Enums;
+using Crestron.RAD.Common.Transports;
 using Crestron.RAD.DeviceTypes.RADAVReceiver;
 using Crestron.RAD.Drivers.AVReceivers;
 using Crestron.SimplSharp;
@@ -71,6 +72,8 @@ namespace Janus.Tests
             Wait.For(() => State("Connected") == "False", what: "disconnected");
             _driver.Reconnect();
             Wait.For(() => State("Connected") == "True", what: "connected again");
+            // A protocol disposed before Initialize has no link to close.
+            new Janus.Crestron.Arcam.AVR10Series.AVR_Protocol(new TcpTransport(), 0x01, "127.0.0.1").Dispose();
         }
 
         [Fact]

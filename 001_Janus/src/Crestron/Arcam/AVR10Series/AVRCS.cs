@@ -1400,7 +1400,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 				_levelRequestPending["SUBTRIM"] = true;
 				this.queueCommand(0x01, "\u003f", val, "SUBWOOFER TRIM");
 				AnalogOutCallbackFn((ushort)AnalogJoin.SUBWOOFER_TRIM, level);
-				StrOutCallbackFn((ushort)SerialJoin.SUBWOOFER_TRIM_TXT, lev.ToString());
+				StrOutCallbackFn((ushort)SerialJoin.SUBWOOFER_TRIM_TXT, (lev / 2).ToString() + "dB");
 			}
 			else
 			{
@@ -1450,7 +1450,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 				_levelRequestPending["SUBSTEREOTRIM"] = true;
 				this.queueCommand(0x01, "\u0045", val, "SUBWOOFER STEREO TRIM");
 				AnalogOutCallbackFn((ushort)AnalogJoin.SUBWOOFER_STEREO_TRIM, level);
-				StrOutCallbackFn((ushort)SerialJoin.SUBWOOFER_STEREO_TRIM_TXT, lev.ToString());
+				StrOutCallbackFn((ushort)SerialJoin.SUBWOOFER_STEREO_TRIM_TXT, (lev / 2).ToString() + "dB");
 			}
 			else
 			{
@@ -2199,7 +2199,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
 					break;
 				case 0x0d :
-					dataVal = Convert.ToUInt16(DecodeMode.DTS_VIRTUAL_X);
+					dataVal = Convert.ToUInt16(DecodeMode.DOLBY_VIRTUAL_HEIGHT);
 					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
 					break;
 				case 0x0e :
@@ -2265,7 +2265,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
 					break;
 				case 0x0d :
-					dataVal = Convert.ToUInt16(DecodeMode.DTS_VIRTUAL_X);
+					dataVal = Convert.ToUInt16(DecodeMode.DOLBY_VIRTUAL_HEIGHT);
 					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
 					break;
 				case 0x0e :

@@ -94,8 +94,10 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		public override void Dispose() {
 			base.Dispose();
-			// This throws if Initialize never ran, because instance is still null at that point.
-			instance.Dispose();
+			// instance is still null if Initialize never ran.
+			if (instance != null) {
+				instance.Dispose();
+			}
 		}
 
 		public override void Initialize(object driverData) {
