@@ -66,6 +66,8 @@ namespace Janus.Tests
                 driver.ReceiverProtocol.SetVideoInput(VideoConnections.BlueRay);
                 Wait.For(() => Names().SequenceEqual(MULTI_CHANNEL_TABLE), what: "the multichannel table");
             }
+            // An extension disposed before Initialize has no link to close.
+            new AVRExtension().Dispose();
         }
 
         [Fact]

@@ -102,7 +102,10 @@ namespace Janus.Crestron.Arcam.AVR10Series
             base.Dispose();
             DBG.d("HOME Dispose");
             CrestronConsole.PrintLine("DisposeARCAM " + this.GetHashCode().ToString("X8"));
-            _instance.Dispose();
+            if (_instance != null)
+            {
+                _instance.Dispose();
+            }
         }
         /// <summary>
         /// The port argument is ignored, and the connection always goes to TCP port 50000 on the
