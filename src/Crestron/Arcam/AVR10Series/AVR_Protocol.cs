@@ -185,8 +185,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 							DBG.i("Mute state is set to on");
 							// Mute changes reuse the last known main volume, so the volume event
 							// always carries both values.
-							Volume _volumeIs = new Volume() { MuteIsOn = _mute, VolumeIs = _volume[0] };
-							FireEvent(AvrStateObjects.Volume, _volumeIs);
+							FireEvent(AvrStateObjects.Volume, new Volume() { MuteIsOn = _mute, VolumeIs = _volume[0] });
 					}
 					break;
 			case (ushort)AVRCS.DigitalJoin.ZONE1_MUTE_IS_OFF:
@@ -194,8 +193,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 					{
 							_mute = false;
 							DBG.i("Mute state is set to false");
-							Volume _volumeIs = new Volume() { MuteIsOn = _mute, VolumeIs = _volume[0] };
-							FireEvent(AvrStateObjects.Volume, _volumeIs);
+							FireEvent(AvrStateObjects.Volume, new Volume() { MuteIsOn = _mute, VolumeIs = _volume[0] });
 					}
 					break;
 			case (ushort)AVRCS.DigitalJoin.ZONE2_MUTE_IS_ON:
@@ -262,8 +260,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			switch (type) {
 			case (ushort)AVRCS.AnalogJoin.ZONE1_VOLUME: {
 				this._volume[0] = value;
-				Volume _volumeIs = new Volume() { MuteIsOn = _mute, VolumeIs = _volume[0] };
-				FireEvent(AvrStateObjects.Volume, _volumeIs);
+				FireEvent(AvrStateObjects.Volume, new Volume() { MuteIsOn = _mute, VolumeIs = _volume[0] });
 			}
 			break;
 			case (ushort)AVRCS.AnalogJoin.ZONE2_VOLUME: {
@@ -368,8 +365,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			if (zone == 1) {
 
 				_mute = muted;
-				Volume _volumeIs = new Volume() { MuteIsOn = _mute, VolumeIs = _volume[0] };
-				FireEvent(AvrStateObjects.Volume, _volumeIs);
+				FireEvent(AvrStateObjects.Volume, new Volume() { MuteIsOn = _mute, VolumeIs = _volume[0] });
 
 			} else if (zone > 0 && zone - 1 < _volume.Length)                                       //For all other zones
 			{
@@ -448,12 +444,12 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		}
 
 		public override void MuteOn() {
-			DBG.i(string.Format("MuteOn"));
+			DBG.i("MuteOn");
 			instance.fnMute(1, "ZONE 1 MUTE ON");
 		}
 
 		public override void MuteOff() {
-			DBG.i(string.Format("MuteOff"));
+			DBG.i("MuteOff");
 			instance.fnMute(1, "ZONE 1 MUTE OFF");
 		}
 
@@ -467,10 +463,9 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		public override void SetVolume(uint volume) {
 
-			string volumeSent = string.Empty;
 			// The UI percentage 0..100 is mapped to the device range 0..MaxVolume. For example,
 			// with MaxVolume 99, 50 becomes ceil(49.5), which is 50.
-			ushort calcedVol = (ushort) Math.Ceiling(Scale((float) volume, 0.0f, 100.0f, 0.0f, (float) MaxVolume));
+			ushort calcedVol = (ushort) Math.Ceiling(Scale(volume, 0.0f, 100.0f, 0.0f, MaxVolume));
 
 			instance.fnSetVolume(1, calcedVol);
 			// The unscaled percentage is stored so the UI reflects the request before the device
@@ -494,7 +489,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			DBG.d("SetBass " + action.ToString());
 			// Bass is mapped from 0..100 to the device's 0..24 steps. For example, 50 becomes 12
 			// and 1 becomes ceil(0.24), which is 1.
-			ushort calcedValue = (ushort) Math.Ceiling(Scale((float) action, 0.0f, 100.0f, 0.0f, 24.0f));
+			ushort calcedValue = (ushort) Math.Ceiling(Scale(action, 0.0f, 100.0f, 0.0f, 24.0f));
 			DBG.d("SetBass converted" + calcedValue.ToString());
 			instance.fnSetBass(calcedValue);
 			// The base call runs after the device command so the base class still records the
@@ -516,7 +511,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		public override void SetTreble(int action) {
 			DBG.d("SetTreble " + action.ToString());
-			ushort calcedValue = (ushort) Math.Ceiling(Scale((float) action, 0.0f, 100.0f, 0.0f, 24.0f));
+			ushort calcedValue = (ushort) Math.Ceiling(Scale(action, 0.0f, 100.0f, 0.0f, 24.0f));
 			DBG.d("SetTreble converted" + calcedValue.ToString());
 			instance.fnSetTreble(calcedValue);
 			base.SetTreble(action);
@@ -616,7 +611,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		}
 
 	
-		public override bool OverrideZonePowerToggle(global::Crestron.RAD.Common.Enums.CommonCommandGroupType zone) {
+		public override bool OverrideZonePowerToggle(CommonCommandGroupType zone) {
 			instance.fnPower(2, "ZONE 2 TOGGLE");
 			
 			return true;
@@ -661,8 +656,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		}
 
 		public override bool OverrideZoneSetVolume(CommonCommandGroupType zone, uint volume) {
-			string volumeSent = string.Empty;
-			ushort calcedVol = (ushort) Math.Ceiling(Scale((float) volume, 0.0f, 100.0f, 0.0f, (float) MaxVolume));
+			ushort calcedVol = (ushort) Math.Ceiling(Scale(volume, 0.0f, 100.0f, 0.0f, MaxVolume));
 
 			instance.fnSetVolume(2, calcedVol);
 
@@ -744,20 +738,16 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		}
 
 		public static float Scale(float raw, float rawMin, float rawMax, float scaledMin, float scaledMax) {
-			// The local names are swapped, but the arithmetic is still (raw - rawMin) * (scaledMax
-			// - scaledMin) / (rawMax - rawMin) + scaledMin.
-			float scaledRange = (rawMax - rawMin);
-			float rawRange = (scaledMax - scaledMin);
-			float scaled = (((raw - rawMin) * (rawRange / scaledRange)) + scaledMin);
-			return scaled;
+			float rawRange = (rawMax - rawMin);
+			float scaledRange = (scaledMax - scaledMin);
+			return (((raw - rawMin) * (scaledRange / rawRange)) + scaledMin);
 		}
 
 		internal ValidatedRxData DriverValidateResponse(string buffer, CommonCommandGroupType commandGroup) {
 
 			// Every response is reported as not valid, so the base parser never acts on raw
 			// transport data. Feedback arrives only through the AVRCS callbacks.
-			ValidatedRxData _validResponse = new ValidatedRxData(false, string.Empty);
-			return _validResponse;
+			return new ValidatedRxData(false, string.Empty);
 		}
 
 		internal void doConnect() {
