@@ -153,7 +153,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		private SimplSharpString _strMessage = "";
 
-		private AVRMsgHandler _msgHandlerNew;
+		private AVRMsgHandler _msgHandler;
 
 		private TCPSocketClient _comms;
 
@@ -212,8 +212,8 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		public int limitPoll;
 
-		private AsyncTimer _volZone1Timer = new AsyncTimer("VOl_ZONE2");
-		private AsyncTimer _volZone2Timer = new AsyncTimer("VOL_ZONE1");
+		private AsyncTimer _volZone1Timer = new AsyncTimer("VOL_ZONE1");
+		private AsyncTimer _volZone2Timer = new AsyncTimer("VOL_ZONE2");
 		private AsyncTimer _trebleTimer = new AsyncTimer("TREBLE");
 		private AsyncTimer _bassTimer = new AsyncTimer("BASS");
 		private AsyncTimer _balanceTimer = new AsyncTimer("BALANCE");
@@ -484,7 +484,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		public AVRCS() {
 
-			this._msgHandlerNew = new AVRMsgHandler(this);
+			this._msgHandler = new AVRMsgHandler(this);
 
 			// set the callbacks on the various timers
 			this._zone1SourceTimer.Callback = this._onZone1ResendSource;
@@ -689,7 +689,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			DBG.dbin("sendToQueue", Encoding.GetEncoding(28591).GetBytes(cmd));
 			DBG.d("sendToQueue " + Janus.Debug.Debug.hexify(Encoding.GetEncoding(28591).GetBytes(cmd)));
 
-			this._msgHandlerNew.AddMessage(new MessageItem(cmd, tag, BlockTagsType.SINGLE, 3000, 2, priority));
+			this._msgHandler.AddMessage(new MessageItem(cmd, tag, BlockTagsType.SINGLE, 3000, 2, priority));
 		}
 
 		internal void Poll()
@@ -1057,18 +1057,18 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			// ushort arithmetic: DOWN from 0 wraps to 65535 and UP from 99 gives 100. Both are
 			// then rejected by the range check in fnSetVolume, so the ends of the range are simply
 			// ignored.
-			ushort variable = (zone == 0x01) ? _masterVol1 : _masterVol2;
+			ushort volume = (zone == 0x01) ? _masterVol1 : _masterVol2;
 
 			if (action.ToString() == "UP")
 			{
-				variable++;
+				volume++;
 			}
 			else if (action.ToString() == "DOWN")
 			{
-				variable--;
+				volume--;
 			}
 
-			this.fnSetVolume(zone, variable);
+			this.fnSetVolume(zone, volume);
 		}
 
 		public void fnMute(ushort zone, SimplSharpString action)
@@ -1215,18 +1215,18 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 				return;
 			}
 
-			ushort varientVar = _trebleEQ;
+			ushort eq = _trebleEQ;
 
 			if (action.ToString() == "UP")
 			{
-				varientVar++;
+				eq++;
 			}
 			else if (action.ToString() == "DOWN")
 			{
-				varientVar--;
+				eq--;
 			}
 
-			this.fnSetTreble(varientVar);
+			this.fnSetTreble(eq);
 		}
 
 		public void fnSetBass(ushort eq)
@@ -1264,18 +1264,18 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 				return;
 			}
 
-			ushort varientVar = _bassEQ;
+			ushort eq = _bassEQ;
 
 			if (action.ToString() == "UP")
 			{
-				varientVar++;
+				eq++;
 			}
 			else if (action.ToString() == "DOWN")
 			{
-				varientVar--;
+				eq--;
 			}
 
-			this.fnSetBass(varientVar);
+			this.fnSetBass(eq);
 		}
 
 		public void fnSetBalance(ushort level)
@@ -1315,18 +1315,18 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 				return;
 			}
 
-			ushort varientVar = this._balanceLevel;
+			ushort level = this._balanceLevel;
 
 			if (action.ToString() == "UP")
 			{
-				varientVar++;
+				level++;
 			}
 			else if (action.ToString() == "DOWN")
 			{
-				varientVar--;
+				level--;
 			}
 
-			this.fnSetBalance(varientVar);
+			this.fnSetBalance(level);
 		}
 
 		private void fnSetSyncLipSync()
@@ -1362,20 +1362,20 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 				return;
 			}
 
-			ushort varientVar = _lipSyncDelay;
+			ushort delay = _lipSyncDelay;
 
 			if (action.ToString() == "UP")
 			{
 				// Steps of 5 ms. DOWN from 0 wraps the ushort to 65531, which the range check
 				// rejects.
-				varientVar += (ushort)LipSync.INCREMENT;
+				delay += (ushort)LipSync.INCREMENT;
 			}
 			else if (action.ToString() == "DOWN")
 			{
-				varientVar -= (ushort)LipSync.INCREMENT;
+				delay -= (ushort)LipSync.INCREMENT;
 			}
 
-			this.fnSetLipSync(varientVar);
+			this.fnSetLipSync(delay);
 		}
 
 		public void fnSetSubWooferTrim(ushort level)
@@ -1415,18 +1415,18 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 				return;
 			}
 
-			ushort varientVar = _subTrimLevel;
+			ushort level = _subTrimLevel;
 
 			if (action.ToString() == "UP")
 			{
-				varientVar += 1;
+				level += 1;
 			}
 			else if (action.ToString() == "DOWN")
 			{
-				varientVar -= 1;
+				level -= 1;
 			}
 
-			this.fnSetSubWooferTrim(varientVar);
+			this.fnSetSubWooferTrim(level);
 		}
 
 		public void fnSetSubWooferStereoTrim(ushort level)
@@ -1465,18 +1465,18 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 				return;
 			}
 
-			ushort varientVar = _subStereoTrimLevel;
+			ushort level = _subStereoTrimLevel;
 
 			if (action.ToString() == "UP")
 			{
-				varientVar++;
+				level++;
 			}
 			else if (action.ToString() == "DOWN")
 			{
-				varientVar--;
+				level--;
 			}
 
-			this.fnSetSubWooferStereoTrim(varientVar);
+			this.fnSetSubWooferStereoTrim(level);
 		}
 
 		public void fnCompression(SimplSharpString level)
@@ -1602,17 +1602,17 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		/// </summary>
 		public void fnDolbyLeveller(SimplSharpString action)
 		{
-			ushort varientVar = _dolbyLevellerSetting;
+			ushort level = _dolbyLevellerSetting;
 
 			switch (action.ToString())
 			{
 				case "UP" :
-					varientVar++;
-					this.fnSetDolbyLeveller(varientVar);
+					level++;
+					this.fnSetDolbyLeveller(level);
 					break;
 				case "DOWN" :
-					varientVar--;
-					this.fnSetDolbyLeveller(varientVar);
+					level--;
+					this.fnSetDolbyLeveller(level);
 					break;
 				case "OFF" :
 					// 0xFF is the off value. handleDolbyLevellerFB recognises the same character
@@ -2463,7 +2463,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		/// Showing a level also clears the OFF join, since any reported level other than 0xFF means
 		/// the leveller is active.
 		/// </summary>
-		private void _onSendDolbyLevellerFB(AsyncTimer fireBy)
+		private void _onSendDolbyLevellerFB(AsyncTimer firedBy)
 		{
 			_dolbyLevellerSetting = _dolbyLevellerFB;
 			StrOutCallbackFn((ushort)SerialJoin.DOLBY_LEVELLER_TXT, _dolbyLevellerSetting.ToString());
@@ -2775,11 +2775,11 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			// create the MessageHandler object (in this case AVRMsgHandler)
 			// hook up the client (this) callbacks
 			// initialise the underlying comms (TCPSocketClient)
-			this._msgHandlerNew = new AVRMsgHandler(this);
-			this._msgHandlerNew.onConnectStateChanged += this.ConnectionStateChanged;
-			this._msgHandlerNew.Initialize(this._comms);
+			this._msgHandler = new AVRMsgHandler(this);
+			this._msgHandler.onConnectStateChanged += this.ConnectionStateChanged;
+			this._msgHandler.Initialize(this._comms);
 
-			this._msgHandlerNew.OpenComms();
+			this._msgHandler.OpenComms();
 
 			// The first Poll runs with pollState 0, so every query for the current limitPoll mode
 			// is queued straight after opening.
@@ -2794,11 +2794,11 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 			DBG.d("Serial connection created");
 
-			this._msgHandlerNew = new AVRMsgHandler(this);
-			this._msgHandlerNew.onConnectStateChanged += this.ConnectionStateChanged;
-			this._msgHandlerNew.Initialize(this._serialPort);
+			this._msgHandler = new AVRMsgHandler(this);
+			this._msgHandler.onConnectStateChanged += this.ConnectionStateChanged;
+			this._msgHandler.Initialize(this._serialPort);
 
-			this._msgHandlerNew.OpenComms();
+			this._msgHandler.OpenComms();
 
 			// As with TCP, the first poll is sent at once. Incoming serial data reaches the port
 			// through SetSerialRx.
@@ -2861,10 +2861,10 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 				this._zone1SourceTimer.Dispose();
 				this._zone2SourceTimer.Dispose();
 
-				if (this._msgHandlerNew != null) {
+				if (this._msgHandler != null) {
 					// The handler is disposed before CloseComms is called on it.
-					this._msgHandlerNew.Dispose();
-					this._msgHandlerNew.CloseComms();
+					this._msgHandler.Dispose();
+					this._msgHandler.CloseComms();
 				}
 
 				if (this._comms != null) {
@@ -2880,8 +2880,8 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		/// </summary>
 		public void Connect()
 		{
-			if (this._msgHandlerNew != null) {
-				this._msgHandlerNew.OpenComms();
+			if (this._msgHandler != null) {
+				this._msgHandler.OpenComms();
 			}
 		}
 
@@ -2890,8 +2890,8 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		/// </summary>
 		public void Disconnect()
 		{
-			if (this._msgHandlerNew != null) {
-				this._msgHandlerNew.CloseComms();
+			if (this._msgHandler != null) {
+				this._msgHandler.CloseComms();
 			}
 		}
 
@@ -2900,9 +2900,9 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		/// </summary>
 		public void Reconnect()
 		{
-			if (this._msgHandlerNew != null) {
-				this._msgHandlerNew.CloseComms();
-				this._msgHandlerNew.OpenComms();
+			if (this._msgHandler != null) {
+				this._msgHandler.CloseComms();
+				this._msgHandler.OpenComms();
 			}
 		}
 	}
