@@ -169,11 +169,11 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		/// 24/2 = 12 is the middle of the 0..24 slider scale, i.e. 0 dB before any feedback
 		/// arrives. The balance and trim fields below are centred the same way.
 		/// </summary>
-		private ushort _trebleEQ = (ushort)24/2;
-		private ushort _bassEQ = (ushort)24/2;
-		private ushort _balanceLevel = (ushort)12/2;
-		private ushort _subTrimLevel = (ushort)40/2;
-		private ushort _subStereoTrimLevel = (ushort)40/2;
+		private ushort _trebleEQ = 24/2;
+		private ushort _bassEQ = 24/2;
+		private ushort _balanceLevel = 12/2;
+		private ushort _subTrimLevel = 40/2;
+		private ushort _subStereoTrimLevel = 40/2;
 
 		private bool _z1PowerOn = false;
 		private bool _z2PowerOn = false;
@@ -190,12 +190,12 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		private ushort _roomEqMode = 0xFFFF;
 		private ushort _masterVol1FB = 0;
 		private ushort _masterVol2FB = 0;
-		private ushort _trebleFB = (ushort)24/2;
-		private ushort _bassFB = (ushort)24/2;
-		private ushort _balanceFB = (ushort)12/2;
+		private ushort _trebleFB = 24/2;
+		private ushort _bassFB = 24/2;
+		private ushort _balanceFB = 12/2;
 		private ushort _lipSyncFB = 0;
-		private ushort _subTrimFB = (ushort)40/2;
-		private ushort _subStereoTrimFB = (ushort)40/2;
+		private ushort _subTrimFB = 40/2;
+		private ushort _subStereoTrimFB = 40/2;
 		private ushort _dolbyLevellerFB = 0;
 		private string _zone1CurrentSource = "";
 		private string _zone2CurrentSource = "";
@@ -509,8 +509,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		
 		private void serialOut(SimplSharpString strMessage)
 		{
-			// Serial output goes out on string join 1 (SERIAL_TX).
-			StrOutCallbackFn(1, strMessage);
+			StrOutCallbackFn((ushort)SerialJoin.SERIAL_TX, strMessage);
 		}
 
 		public void SetSerialRx(string msg)
@@ -519,21 +518,16 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			this._serialPort.SimplRxSerialMessage(msg);
 		}
 
-		/// <summary>
-		/// The connection status text goes to string join 2 and the flag to digital join 1,
-		/// matching CONNECTION_STATUS and CONNECTED.
-		/// </summary>
 		private void SendConnStatus(SimplSharpString connStatus, ushort connState)
 		{
-			StrOutCallbackFn(2, connStatus);
-			DigitalOutCallbackFn(1, connState);
+			StrOutCallbackFn((ushort)SerialJoin.CONNECTION_STATUS, connStatus);
+			DigitalOutCallbackFn((ushort)DigitalJoin.CONNECTED, connState);
 		}
 		
 		private void ConnectionStateChanged(int newState, int oldState)
 		{
-			// 32767 is the state this handler treats as connected. Any other value counts as
-			// disconnected.
-			if (newState == 32767)
+			// Any state other than CONNECTED counts as disconnected.
+			if (newState == AVRMsgHandler.CONNECTED)
 			{
 				DBG.d("CONNECTED");
 				// Reports only on a transition, or on the first connect while the state is still
@@ -1028,14 +1022,14 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 					// The panel is updated at once with the requested value. Device feedback
 					// overwrites it about 2s after the last reply.
 					_masterVol1 = volume;
-					AnalogOutCallbackFn(0x01, volume);
-					StrOutCallbackFn(6, volume.ToString());
+					AnalogOutCallbackFn((ushort)AnalogJoin.ZONE1_VOLUME, volume);
+					StrOutCallbackFn((ushort)SerialJoin.ZONE1_VOLUME_TXT, volume.ToString());
 				}
 				else
 				{
 					_masterVol2 = volume;
-					AnalogOutCallbackFn(0x02, volume);
-					StrOutCallbackFn(7, volume.ToString());
+					AnalogOutCallbackFn((ushort)AnalogJoin.ZONE2_VOLUME, volume);
+					StrOutCallbackFn((ushort)SerialJoin.ZONE2_VOLUME_TXT, volume.ToString());
 				}
 			}
 			else
@@ -1179,7 +1173,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		public void fnSetTreble(ushort eq)
 		{
-			int eqCalc = eq - (12);
+			int eqCalc = eq - (int)Treble.OFFSET;
 			if (this.valueCheck(eq, (int)Treble.MAX, (int)Treble.MIN))
 			{
 				string val = "";
@@ -1231,7 +1225,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		public void fnSetBass(ushort eq)
 		{
-			int eqCalc = eq - (12);
+			int eqCalc = eq - (int)Bass.OFFSET;
 			if (this.valueCheck(eq, (int)Bass.MAX, (int)Bass.MIN))
 			{
 				string val = "";
@@ -1285,7 +1279,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 				string val = "";
 				// Balance is centred on 6 (slider 0..12 maps to -6..+6). Negative values use the
 				// same 128 + magnitude encoding, so slider 4 is sent as 130.
-				int lev = level - (6);
+				int lev = level - (int)Balance.OFFSET;
 				
 				if (lev >= 0)
 				{
@@ -2380,13 +2374,13 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			// slider scale. 0x05 gives 17.
 			if (eqVal <= 12)
 			{
-				_trebleFB = (ushort)(eqVal + 12);
+				_trebleFB = (ushort)(eqVal + (int)Treble.OFFSET);
 			}
 			else
 			{
 				// Raw values 13..127 are not produced by the setter encoding. Fed through this
 				// branch, they would wrap the ushort to a very large value.
-				_trebleFB = (ushort)(12 - (eqVal - 128));
+				_trebleFB = (ushort)((int)Treble.OFFSET - (eqVal - 128));
 			}
 
 			// Debounce: each feedback restarts a 2s one-shot, so the panel only takes the device
@@ -2401,7 +2395,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		private void _onSendTrebleFB(AsyncTimer firedBy)
 		{
 			_trebleEQ = _trebleFB;
-			StrOutCallbackFn((ushort)SerialJoin.TREBLE_TXT, (_trebleEQ - 12).ToString() + "dB");
+			StrOutCallbackFn((ushort)SerialJoin.TREBLE_TXT, (_trebleEQ - (int)Treble.OFFSET).ToString() + "dB");
 			AnalogOutCallbackFn((ushort)AnalogJoin.TREBLE, _trebleEQ);
 		}
 
@@ -2410,9 +2404,9 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			ushort eqVal = Convert.ToUInt16(data);
 
 			if (eqVal <= 12) {
-				_bassFB = (ushort)(eqVal + 12);
+				_bassFB = (ushort)(eqVal + (int)Bass.OFFSET);
 			} else {
-				_bassFB = (ushort)(12 - (eqVal - 128));
+				_bassFB = (ushort)((int)Bass.OFFSET - (eqVal - 128));
 			}
 
 			_bassTimer.Stop();
@@ -2423,7 +2417,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		private void _onSendBassFB(AsyncTimer firedBy)
 		{
 			_bassEQ = _bassFB;
-			StrOutCallbackFn((ushort)SerialJoin.BASS_TXT, (_bassEQ - 12).ToString() + "dB");
+			StrOutCallbackFn((ushort)SerialJoin.BASS_TXT, (_bassEQ - (int)Bass.OFFSET).ToString() + "dB");
 			AnalogOutCallbackFn((ushort)AnalogJoin.BASS, _bassEQ);
 		}
 
@@ -2476,9 +2470,9 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			ushort eqVal = (ushort)Convert.ToUInt16(data);
 			// Example: raw 0x82 (130) gives 6 - 2 = 4 on the slider. Raw 3 gives 9.
 			if (eqVal <= 6) {
-				_balanceFB = (ushort)(eqVal + 6);
+				_balanceFB = (ushort)(eqVal + (int)Balance.OFFSET);
 			} else {
-				_balanceFB = (ushort)(6 - (eqVal - 128));
+				_balanceFB = (ushort)((int)Balance.OFFSET - (eqVal - 128));
 			}
 
 			_balanceTimer.Stop();
@@ -2489,7 +2483,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		private void _onSendBalanceFB(AsyncTimer firedBy)
 		{
 			_balanceLevel = _balanceFB;
-			StrOutCallbackFn((ushort)SerialJoin.BALANCE_TXT, (_balanceLevel - 6).ToString());
+			StrOutCallbackFn((ushort)SerialJoin.BALANCE_TXT, (_balanceLevel - (int)Balance.OFFSET).ToString());
 			AnalogOutCallbackFn((ushort)AnalogJoin.BALANCE, _balanceLevel);
 		}
 
@@ -2500,11 +2494,11 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			// Example: raw 131 gives 20 - 3 = 17. Raw 6 gives 26.
 			if (val <= 20)
 			{
-				_subTrimFB = (ushort)(val + 20);
+				_subTrimFB = (ushort)(val + (int)SubTrim.OFFSET);
 			}
 			else
 			{
-				_subTrimFB = (ushort)(20 - (val - 128));
+				_subTrimFB = (ushort)((int)SubTrim.OFFSET - (val - 128));
 			}
 
 			_subTrimTimer.Stop();
@@ -2517,7 +2511,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			_subTrimLevel = _subTrimFB;
 			// The feedback text halves the step count. Example: level 26 gives (26 - 20) / 2 = 3,
 			// shown as "3dB". Integer division truncates, so level 21 shows "0dB".
-			StrOutCallbackFn((ushort)SerialJoin.SUBWOOFER_TRIM_TXT, ((_subTrimLevel - 20) / 2).ToString() + "dB");
+			StrOutCallbackFn((ushort)SerialJoin.SUBWOOFER_TRIM_TXT, ((_subTrimLevel - (int)SubTrim.OFFSET) / 2).ToString() + "dB");
 			AnalogOutCallbackFn((ushort)AnalogJoin.SUBWOOFER_TRIM, _subTrimLevel);
 		}
 
