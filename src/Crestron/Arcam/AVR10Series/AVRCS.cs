@@ -824,8 +824,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		private string createCommand(ushort zone, string commandCode, string data)
 		{
-			string output = "!" + (char)zone + commandCode + (char)data.Length + data + "\r";
-			return output;
+			return "!" + (char)zone + commandCode + (char)data.Length + data + "\r";
 		}
 
 		public void queueCommand(ushort zone, string commandCode, string data, string tag)
@@ -861,15 +860,13 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			// through handleRadioPresetDetailsFB.
 			for (int i = 1; i < 49; i++)
 			{
-				string tag = "PRESET_RECALL_" + i;
-				this.queueCommand(0x01, "\u001b", ((char)i).ToString(), tag);
+				this.queueCommand(0x01, "\u001b", ((char)i).ToString(), "PRESET_RECALL_" + i);
 			}
 		}
 
 		public void fnRadioPreset(int preset)
 		{
-			string tag = "PRESET_RECALL";
-			this.queueCommand(0x01, "\u0015", ((char)preset).ToString(), tag);
+			this.queueCommand(0x01, "\u0015", ((char)preset).ToString(), "PRESET_RECALL");
 		}
 
 		/// <summary>
@@ -1733,8 +1730,8 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		private void handleSoftwareVerFB(string data)
 		{
 			// Uses bytes 1 and 2 of the reply. Example: bytes 2 and 5 are shown as "2.5".
-			int b1 = (int)Convert.ToByte(data[1]);
-			int b2 = (int)Convert.ToByte(data[2]);
+			int b1 = Convert.ToByte(data[1]);
+			int b2 = Convert.ToByte(data[2]);
 
 			string s = b1.ToString() + "." + b2.ToString();
 
@@ -2036,13 +2033,13 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			// meanwhile.
 			if (zone == 0x01)
 			{
-				_masterVol1FB = (ushort)Convert.ToByte(data[0]);
+				_masterVol1FB = Convert.ToByte(data[0]);
 				_volZone1Timer.Stop();
 				_volZone1Timer.CreateTimer(2000);
 			}
 			else
 			{
-				_masterVol2FB = (ushort)Convert.ToByte(data[0]);
+				_masterVol2FB = Convert.ToByte(data[0]);
 				_volZone2Timer.Stop();
 				_volZone2Timer.CreateTimer(2000);
 			}
@@ -2146,67 +2143,52 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		private void handleDecodeModeStereo(char data)
 		{
 			ushort modeVal = Convert.ToUInt16(data);
-			ushort dataVal;
 
 			// Codes outside this list leave the panel value unchanged. Several device codes map to
 			// the same DecodeMode value.
 			switch (modeVal) {
 				case 0x01 :
-					dataVal = Convert.ToUInt16(DecodeMode.STEREO);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.STEREO);
 					break;
 				case 0x02 :
-					dataVal = Convert.ToUInt16(DecodeMode.MULTI_CHANNEL);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.MULTI_CHANNEL);
 					break;
 				case 0x03 :
-					dataVal = Convert.ToUInt16(DecodeMode.DTS_NEURAL_X);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.DTS_NEURAL_X);
 					break;
 				case 0x04 :
 				case 0x06 :
-					dataVal = Convert.ToUInt16(DecodeMode.DOLBY_SURROUND);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.DOLBY_SURROUND);
 					break;
 				case 0x07 :
-					dataVal = Convert.ToUInt16(DecodeMode.NEO_6_CINEMA);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.NEO_6_CINEMA);
 					break;
 				case 0x08 :
-					dataVal = Convert.ToUInt16(DecodeMode.NEO_6_MUSIC);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.NEO_6_MUSIC);
 					break;
 				case 0x09 :
-					dataVal = Convert.ToUInt16(DecodeMode.FIVE_SEVEN_CH_STEREO);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.FIVE_SEVEN_CH_STEREO);
 					break;
 				case 0x0a :
-					dataVal = Convert.ToUInt16(DecodeMode.DTS_NEURAL_X);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.DTS_NEURAL_X);
 					break;
 				case 0x0b :
-					dataVal = Convert.ToUInt16(DecodeMode.RESERVED);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.RESERVED);
 					break;
 				case 0x0c :
-					dataVal = Convert.ToUInt16(DecodeMode.DTS_VIRTUAL_X);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.DTS_VIRTUAL_X);
 					break;
 				case 0x0d :
-					dataVal = Convert.ToUInt16(DecodeMode.DOLBY_VIRTUAL_HEIGHT);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.DOLBY_VIRTUAL_HEIGHT);
 					break;
 				case 0x0e :
-					dataVal = Convert.ToUInt16(DecodeMode.AURO_NATIVE);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.AURO_NATIVE);
 					break;
 				case 0x0f :
-					dataVal = Convert.ToUInt16(DecodeMode.AURO_MATIC_3D);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.AURO_MATIC_3D);
 					break;
 				case 0x10 :
-					dataVal = Convert.ToUInt16(DecodeMode.AURO_2D);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_STEREO, (ushort)DecodeMode.AURO_2D);
 					break;
 			}
 		}
@@ -2214,65 +2196,50 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 		private void handleDecodeModeMultiChannel(char data)
 		{
 			ushort modeVal = Convert.ToUInt16(data);
-			ushort dataVal;
 
 			switch (modeVal) {
 				case 0x01 :
-					dataVal = Convert.ToUInt16(DecodeMode.STEREO);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.STEREO);
 					break;
 				case 0x02 :
-					dataVal = Convert.ToUInt16(DecodeMode.MULTI_CHANNEL);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.MULTI_CHANNEL);
 					break;
 				case 0x03 :
-					dataVal = Convert.ToUInt16(DecodeMode.DTS_NEURAL_X);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.DTS_NEURAL_X);
 					break;
 				case 0x04 :
 				case 0x06 :
-					dataVal = Convert.ToUInt16(DecodeMode.DOLBY_SURROUND);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.DOLBY_SURROUND);
 					break;
 				case 0x07 :
-					dataVal = Convert.ToUInt16(DecodeMode.NEO_6_CINEMA);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.NEO_6_CINEMA);
 					break;
 				case 0x08 :
-					dataVal = Convert.ToUInt16(DecodeMode.NEO_6_MUSIC);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.NEO_6_MUSIC);
 					break;
 				case 0x09 :
-					dataVal = Convert.ToUInt16(DecodeMode.FIVE_SEVEN_CH_STEREO);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.FIVE_SEVEN_CH_STEREO);
 					break;
 				case 0x0a :
-					dataVal = Convert.ToUInt16(DecodeMode.DTS_NEURAL_X);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.DTS_NEURAL_X);
 					break;
 				case 0x0b :
-					dataVal = Convert.ToUInt16(DecodeMode.RESERVED);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.RESERVED);
 					break;
 				case 0x0c :
-					dataVal = Convert.ToUInt16(DecodeMode.DTS_VIRTUAL_X);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.DTS_VIRTUAL_X);
 					break;
 				case 0x0d :
-					dataVal = Convert.ToUInt16(DecodeMode.DOLBY_VIRTUAL_HEIGHT);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.DOLBY_VIRTUAL_HEIGHT);
 					break;
 				case 0x0e :
-					dataVal = Convert.ToUInt16(DecodeMode.AURO_NATIVE);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.AURO_NATIVE);
 					break;
 				case 0x0f :
-					dataVal = Convert.ToUInt16(DecodeMode.AURO_MATIC_3D);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.AURO_MATIC_3D);
 					break;
 				case 0x10 :
-					dataVal = Convert.ToUInt16(DecodeMode.AURO_2D);
-					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, dataVal);
+					AnalogOutCallbackFn((ushort)AnalogJoin.DECODE_MODE_MULTI_CHANNEL, (ushort)DecodeMode.AURO_2D);
 					break;
 			}
 		}
@@ -2332,7 +2299,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		private void handleRoomEqFB(char mode)
 		{
-			_roomEqMode = (ushort)Convert.ToUInt16(mode);
+			_roomEqMode = Convert.ToUInt16(mode);
 			// Out-of-range reports are shown as off, in the same way as the setter.
 			if (_roomEqMode > 3)
 			{
@@ -2445,9 +2412,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 				return;
 			}
 
-			char b1 = data[0];
-
-			_dolbyLevellerFB = (ushort)Convert.ToByte(b1);
+			_dolbyLevellerFB = Convert.ToByte(data[0]);
 
 			_dolbyLevellerTimer.Stop();
 			_dolbyLevellerTimer.CreateTimer(2000);
@@ -2467,7 +2432,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		private void handleBalanceFB(char data)
 		{
-			ushort eqVal = (ushort)Convert.ToUInt16(data);
+			ushort eqVal = Convert.ToUInt16(data);
 			// Example: raw 0x82 (130) gives 6 - 2 = 4 on the slider. Raw 3 gives 9.
 			if (eqVal <= 6) {
 				_balanceFB = (ushort)(eqVal + (int)Balance.OFFSET);
@@ -2489,7 +2454,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		private void handleSubTrimFB(char data)
 		{
-			ushort val = (ushort)Convert.ToUInt16(data);
+			ushort val = Convert.ToUInt16(data);
 
 			// Example: raw 131 gives 20 - 3 = 17. Raw 6 gives 26.
 			if (val <= 20)
@@ -2555,7 +2520,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 
 		private void handleSubStereoTrimFB(char data)
 		{
-			ushort val = (ushort)Convert.ToUInt16(data);
+			ushort val = Convert.ToUInt16(data);
 
 			if (val <= 20)
 			{
@@ -2763,7 +2728,7 @@ namespace Janus.Crestron.Arcam.AVR10Series {
 			DBG.i("CreateTCPConnection,  " + Ip_Address + " port = " + Port.ToString());
 
 			this._comms = new TCPSocketClient();
-			this._comms.Initialise(Ip_Address, (int)Port, 32000);
+			this._comms.Initialise(Ip_Address, Port, 32000);
 
 			// message handling
 			// create the MessageHandler object (in this case AVRMsgHandler)
