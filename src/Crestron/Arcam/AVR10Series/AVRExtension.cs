@@ -227,7 +227,7 @@ namespace Janus.Crestron.Arcam.AVR10Series
         }
 
         /// <summary>
-        /// ConnThreadActive maps the value directly to Connected, where 1 is true and anything else
+        /// CONNECTED maps the value directly to Connected, where 1 is true and anything else
         /// is false.
         /// </summary>
         private void digitalFeedbackProc(UInt16 type, UInt16 value)

@@ -20,12 +20,10 @@ namespace Crestron.RAD.Drivers.AVReceivers {
         /// <param name="response"></param>
         /// <param name="commandGroup"></param>
         /// <returns></returns>
-        public override Crestron.RAD.Common.BasicDriver.ValidatedRxData ValidateResponse(string response, CommonCommandGroupType commandGroup) {
+        public override ValidatedRxData ValidateResponse(string response, CommonCommandGroupType commandGroup) {
 
             // A result of false with null data tells the base to discard the response.
-            var rxData = new ValidatedRxData(false, null);
-
-            return rxData;
+            return new ValidatedRxData(false, null);
         }
     }
 }
